@@ -9,6 +9,9 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Resources;
 
+[assembly: WebResource("JigsawPuzzleGameControl.Resources.Helpers.js", "text/javascript")]
+[assembly: WebResource("JigsawPuzzleGameControl.Resources.PuzzleGameAjax.js", "text/javascript")]
+
 namespace JigsawPuzzleGameControl
 {
 public class PuzzleGameAjax : System.Web.UI.ScriptControl
