@@ -7,7 +7,6 @@ JigsawPuzzleGameControl.PuzzleGameAjax = function(element) {
     this._nColumns = 0;
     this._enableControl = false;
     this._dropTargets = [];
-    this._mouseDownHandler = null;
     this._dragStart = null;
 }
 
@@ -27,7 +26,7 @@ JigsawPuzzleGameControl.PuzzleGameAjax.prototype = {
         var tray = $get(id + '_DropPuzzleGameAjaxElement_Container');
         // Pieces are placed relative to the tray, so they move with it when the page's layout changes.
         tray.style.position = 'relative';
-        this._mouseDownHandler = Function.createDelegate(this, this._onMouseDown);
+        var mouseDownHandler = Function.createDelegate(this, this._onMouseDown);
         for (var row = 0; row < this._nRows; row++) {
             for (var col = 0; col < this._nColumns; col++) {
                 var cell = $get(id + '_DropPuzzleGameAjaxElement_' + row + '_' + col);
@@ -35,7 +34,7 @@ JigsawPuzzleGameControl.PuzzleGameAjax.prototype = {
                 // A piece is as large as its cell; its image may not have loaded yet.
                 var place = JigsawPuzzleGameControl.Helpers.getRandomLocation(tray, cell.clientWidth, cell.clientHeight);
                 Sys.UI.DomElement.setLocation(piece, place.x, place.y);
-                $addHandler(piece, 'mousedown', this._mouseDownHandler);
+                $addHandler(piece, 'mousedown', mouseDownHandler);
                 var target = new JigsawPuzzleGameControl.PuzzleGameAjaxCell(cell, piece);
                 Sys.Preview.UI.DragDropManager.registerDropTarget(target);
                 Array.add(this._dropTargets, target);
