@@ -84,6 +84,12 @@ string enableAjax = Page.Request["PuzzleGameAjax"];
 if (enableAjax == ClientID)
 {
 Page.Response.Clear();
+if (ImageBytes == null)
+{
+// No photo in this session (it expired, or StartGame never ran): Not Found, not a server error.
+Page.Response.StatusCode = 404;
+Page.Response.End();
+}
 Page.Response.ContentType = "image/jpg";
 
 MemoryStream toImageStream = new MemoryStream((byte[])ImageBytes);
@@ -151,9 +157,11 @@ writer.Write("<table border=0 cellspacing=0 cellpadding=0>");
 writer.Write("<tr>");
 
 writer.Write("<td style='border:1px solid black' rowspan={0} align=center>", NRows);
-string imagePath = String.Format("{0}?PuzzleGameAjax={1}&Type=SmallPhoto", Page.Request.Url.AbsoluteUri, ClientID);
+// The image requests go to this page, after any query string it already has.
+string pageUrl = Page.Request.Url.AbsoluteUri + (Page.Request.Url.AbsoluteUri.Contains("?") ? "&" : "?");
+string imagePath = String.Format("{0}PuzzleGameAjax={1}&Type=SmallPhoto", pageUrl, ClientID);
 
-writer.Write("<img src='{0}' />", imagePath);
+writer.Write("<img src='{0}' />", HttpUtility.HtmlAttributeEncode(imagePath));
 writer.Write("</td>");
 
 writer.Write("<td>");
@@ -182,13 +190,13 @@ for (int rows = 0; rows < NRows; rows++)
 {
 for (int cols = 0; cols < NColumns; cols++)
 {
-imagePath = String.Format("{0}?PuzzleGameAjax={1}&Type=PiecePhoto&NRow={2}&NColumn={3}&NRows={4}&NColumns={5}", 
-    Page.Request.Url.AbsoluteUri, ClientID, rows, cols, NRows, NColumns);
+imagePath = String.Format("{0}PuzzleGameAjax={1}&Type=PiecePhoto&NRow={2}&NColumn={3}&NRows={4}&NColumns={5}", 
+    pageUrl, ClientID, rows, cols, NRows, NColumns);
 
 // Each piece's id carries its home row and column; the pieces are absolutely positioned inside the
 // tray div.
 writer.Write("<img id='{0}_DragPuzzleGameAjaxElement_{1}_{2}' src='{3}' style='position:absolute; cursor:pointer;'/>", 
-    ClientID, rows, cols, imagePath);                  
+    ClientID, rows, cols, HttpUtility.HtmlAttributeEncode(imagePath));                  
 }
 }
 writer.Write("</div>");

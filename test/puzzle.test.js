@@ -22,9 +22,9 @@ after(async () => {
     process.kill(-server.pid);
 });
 
-async function open(photo) {
+async function open(photo, query = '') {
     const page = await (await browser.newContext()).newPage();
-    await page.goto(url);
+    await page.goto(url + query);
     if (photo) {
         await page.setInputFiles('#Upload', __dirname + '/photo.jpg');
         await Promise.all([page.waitForNavigation(), page.click('#Start')]);
@@ -57,8 +57,8 @@ test('after an upload the small photo, a 3x4 grid of 100x75 cells and 12 pieces 
     assert.strictEqual(await page.locator('#Puzzle_DropPuzzleGameAjaxElement_Container img').count(), 12);
 });
 
-test('each piece is a 100x75 JPEG cut from its own row and column of the small photo', async () => {
-    const page = await open(true);
+test('each piece is a 100x75 JPEG cut from its own row and column of the small photo, on a page with a query', async () => {
+    const page = await open(true, '?lang=en');
     const pieces = await page.evaluate(ids => Promise.all(ids.map(async id => {
         const read = async (src, x, y) => {
             const bytes = new Uint8Array(await (await fetch(src)).arrayBuffer());
