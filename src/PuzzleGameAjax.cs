@@ -80,8 +80,8 @@ if (Page.Request["PuzzleGameAjax"] != null)
 // A request carrying this control's ClientID is an image request, not a page request; the response
 // is cleared and ended so only JPEG bytes go out. Other values fall through without calling
 // base.OnLoad.
-string enableAjax = Page.Request["PuzzleGameAjax"];
-if (enableAjax == ClientID)
+string requestedClientID = Page.Request["PuzzleGameAjax"];
+if (requestedClientID == ClientID)
 {
 Page.Response.Clear();
 if (ImageBytes == null)
