@@ -244,7 +244,7 @@ ScriptControlDescriptor descriptor =
 descriptor.AddProperty("nRows", NRows);
 descriptor.AddProperty("nColumns", NColumns);
 // Lets the script side know whether a photo exists; without one only "No Photo" is rendered.
-descriptor.AddProperty("enableControl", ImageBytes != null ? true : false);
+descriptor.AddProperty("enableControl", ImageBytes != null);
 yield return descriptor;
 }
 
@@ -287,10 +287,8 @@ private void WriteResizedImage(Stream stream, System.Drawing.Image img, int widt
 int original_w = img.Width;
 int original_h = img.Height;
 
-int resized_max_w = width;
-int resized_max_h = height;
-double ratio_h = (double)resized_max_h / (double)original_h;
-double ratio_w = (double)resized_max_w / (double)original_w;
+double ratio_h = (double)height / original_h;
+double ratio_w = (double)width / original_w;
 double resized_ratio = 1;
 if (ratio_h < ratio_w)
 resized_ratio = ratio_h;
